@@ -93,13 +93,13 @@ namespace Microsoft.Bond
 
         public virtual void Read(IProtocolReader reader)
         {
-            if (!reader.HasCapability(Protocol.TaggedProtocol))
+            if (!reader.HasCapability(Protocol.Tagged))
             {
                 ReadUntagged(reader);
                 return;
             }
 
-            if (reader.HasCapability(Protocol.SkipTaggedPayload))
+            if (reader.HasCapability(Protocol.Cloneable))
                 reader = reader.Clone();
 
             bool isPartialStruct;
@@ -116,7 +116,7 @@ namespace Microsoft.Bond
 
         protected void ReadUntagged(IProtocolReader reader)
         {
-            var readFieldOmittedAllowed = reader.HasCapability(Protocol.OmitFields);
+            var readFieldOmittedAllowed = reader.HasCapability(Protocol.ReadFieldOmitted);
             Reset();
 
             reader.ReadStructBegin();
@@ -207,7 +207,7 @@ namespace Microsoft.Bond
         protected void WriteInternal(IProtocolWriter writer, bool isTopLevel)
         {
             var omitFields = writer.MayOmitFields;
-            writer.WriteStructBegin(Schema.meta, !isTopLevel, hasFields: true);
+            writer.WriteStructBegin(Schema.meta, !isTopLevel, isRoot: true);
 
             
             GenericHelper.WriteField(writer, __ordinals.value, Schema.value_meta, m_value, typeof(T));

@@ -608,17 +608,17 @@ namespace Microsoft.Bond
 
         internal override UInt16 ReadVarUInt16()
         {
-            return BondReaderAdapter.ReadVarUInt16(this);
+            return IntegerHelper.ReadVarInt16(this);
         }
 
         internal override UInt32 ReadVarUInt32()
         {
-            return BondReaderAdapter.ReadVarUInt32(this);
+            return IntegerHelper.ReadVarInt32(this);
         }
 
         internal override UInt64 ReadVarUInt64()
         {
-            return BondReaderAdapter.ReadVarUInt64(this);
+            return IntegerHelper.ReadVarInt64(this);
         }
 
         internal override string ReadString(int count)

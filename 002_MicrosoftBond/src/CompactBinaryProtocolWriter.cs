@@ -105,11 +105,11 @@ namespace Microsoft.Bond
         public override bool HasCapability(Protocol capability)
         {
             // NOTE: C# compiler won't generate jmp table for:
-            // case Protocol.CanWriteMarshaled:
+            // case Protocol.Marshaling:
             // because it does so only for contigous case labels
             switch ((int)capability)
             {
-            case (int)Protocol.CanWriteMarshaled:
+            case (int)Protocol.Marshaling:
                 return true;
             case (int)Protocol.MagicNumber:
                 return true;

@@ -200,13 +200,13 @@ namespace Microsoft.Bond
         #region Read
         public virtual void Read(Microsoft.Bond.IProtocolReader reader)
         {
-            if (!reader.HasCapability(Microsoft.Bond.Protocol.StandardField))
+            if (!reader.HasCapability(Microsoft.Bond.Protocol.Tagged))
             {
                 ReadUntagged(reader);
             }
             else
             {
-                if (reader.HasCapability(Microsoft.Bond.Protocol.InPlaceBonded))
+                if (reader.HasCapability(Microsoft.Bond.Protocol.Cloneable))
                 {
                     reader = reader.Clone();
                 }
@@ -226,7 +226,7 @@ namespace Microsoft.Bond
 
         protected void ReadUntagged(Microsoft.Bond.IProtocolReader reader)
         {
-            var proto1 = reader.HasCapability(Microsoft.Bond.Protocol.FieldsNumbered);
+            var proto1 = reader.HasCapability(Microsoft.Bond.Protocol.ReadFieldOmitted);
 
             Reset();
 

@@ -237,7 +237,7 @@ namespace Microsoft.Bond
         {
             // Without strict marshalling the payload has no field tags, so fields are read
             // positionally.
-            if (!reader.HasCapability( Protocol.StrictMarshalling ))
+            if (!reader.HasCapability( Protocol.Tagged ))
             {
                 ReadUntagged( reader );
                 return;
@@ -245,7 +245,7 @@ namespace Microsoft.Bond
 
             // When the protocol allows several passes, all reads below go through a clone of the
             // reader.
-            if (reader.HasCapability( Protocol.MultiplePassReads )) 
+            if (reader.HasCapability( Protocol.Cloneable )) 
             {
                 reader = reader.Clone();
             }
@@ -276,7 +276,7 @@ namespace Microsoft.Bond
         /// </summary>
         protected void ReadUntagged(IProtocolReader reader)
         {
-            bool hasOmittableFields = reader.HasCapability( Protocol.OmitTrailingFields );
+            bool hasOmittableFields = reader.HasCapability( Protocol.ReadFieldOmitted );
 
             Reset();
 

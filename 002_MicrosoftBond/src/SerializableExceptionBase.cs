@@ -162,13 +162,13 @@ namespace Microsoft.Bond {
         public virtual void Read(IProtocolReader reader)
         {
             // If protocol doesn't support tags, use schema as tags
-            if (!reader.HasCapability(Protocol.TAGGED))
+            if (!reader.HasCapability(Protocol.Tagged))
             {
                 ReadUntagged(reader);
                 return;
             }
             
-            if (reader.HasCapability(Protocol.FAST_BINARY))
+            if (reader.HasCapability(Protocol.Cloneable))
                 reader = reader.Clone();            
 
             bool isPartialStruct;
@@ -197,7 +197,7 @@ namespace Microsoft.Bond {
         [SuppressMessage("Microsoft.Maintainability", "CA1500", Justification = "Generated code is excepted from analysis")]
         protected void ReadUntagged(IProtocolReader reader)
         {
-            var delayStructs = reader.HasCapability(Protocol.DELAY_STRUCTS);
+            var delayStructs = reader.HasCapability(Protocol.ReadFieldOmitted);
 
             Reset();
 

@@ -110,14 +110,14 @@ namespace Microsoft.Bond
 
         public virtual void Read(IProtocolReader reader)
         {
-            if (!reader.HasCapability(Protocol.TAGGED_PROTOCOL))
+            if (!reader.HasCapability(Protocol.Tagged))
             {
                 ReadUntagged(reader);
             }
             else
             {
                 // Ensure multiple-pass reads do not cause adverse mutations 
-                if (reader.HasCapability(Protocol.STANDALONE_TWO_PASS_PROTOCOL))
+                if (reader.HasCapability(Protocol.Cloneable))
                 {
                     reader = reader.Clone();
                 }
@@ -139,7 +139,7 @@ namespace Microsoft.Bond
 
         protected void ReadUntagged(IProtocolReader reader)
         {
-            var omitFields = reader.HasCapability(Protocol.OMIT_FIELDS_PROTOCOL);
+            var omitFields = reader.HasCapability(Protocol.ReadFieldOmitted);
 
             Reset();
             reader.ReadStructBegin();
@@ -175,7 +175,7 @@ namespace Microsoft.Bond
         protected void Read(IProtocolReader reader, out bool isPartialStruct)
         {
             Reset();
-            reader.ReadStructBegin(skipBase: true);
+            reader.ReadStructBegin(isRoot: true);
 
             while (true)
             {
@@ -313,7 +313,7 @@ namespace Microsoft.Bond
         {
             var omitFields = !writer.MayOmitFields;
 
-            writer.WriteStructBegin(Schema.meta, hasBase: !isTopLevel, isBase: true);
+            writer.WriteStructBegin(Schema.meta, isBase: !isTopLevel, isRoot: true);
 
             if (omitFields || !Schema.id_meta.default_value.Equals(Convert.ToInt32(m_id)))
             {

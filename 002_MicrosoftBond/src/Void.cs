@@ -142,13 +142,13 @@ namespace Microsoft.Bond {
         public virtual void Read(IProtocolReader reader)
         {
             // If protocol doesn't support tags, use schema as tags
-            if (!reader.HasCapability(Protocol.TAGGED))
+            if (!reader.HasCapability(Protocol.Tagged))
             {
                 ReadUntagged(reader);
                 return;
             }
             
-            if (reader.HasCapability(Protocol.FAST_BINARY))
+            if (reader.HasCapability(Protocol.Cloneable))
                 reader = reader.Clone();            
 
             bool isPartialStruct;

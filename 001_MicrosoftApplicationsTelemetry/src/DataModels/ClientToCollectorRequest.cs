@@ -194,12 +194,12 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         public virtual void Read(global::Microsoft.Bond.IProtocolReader reader)
         {
-            if (!reader.HasCapability(global::Microsoft.Bond.Protocol.StaticSchema))
+            if (!reader.HasCapability(global::Microsoft.Bond.Protocol.Tagged))
             {
                 ReadUntagged(reader);
                 return;
             }
-            if (reader.HasCapability(global::Microsoft.Bond.Protocol.TypeAliases))
+            if (reader.HasCapability(global::Microsoft.Bond.Protocol.Cloneable))
             {
                 reader = reader.Clone();
             }
@@ -218,7 +218,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         protected void ReadUntagged(global::Microsoft.Bond.IProtocolReader reader)
         {
-            var compactProtocol = reader.HasCapability(global::Microsoft.Bond.Protocol.CompactBinary);
+            var compactProtocol = reader.HasCapability(global::Microsoft.Bond.Protocol.ReadFieldOmitted);
             Reset();
             reader.ReadStructBegin();
             

@@ -5,7 +5,6 @@ namespace Microsoft.Applications.Telemetry.DataModels
     using System.IO;
     using System.CodeDom.Compiler;
     using Microsoft.Bond;
-    using Microsoft.Bond.Protocols;
     using System.Diagnostics.CodeAnalysis;
     [GeneratedCode("bondc.exe", null)]
     public class Conference : Microsoft.Bond.IBondSerializable, Microsoft.Bond.IGenericSerializer
@@ -91,7 +90,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
                 ReadUntagged(reader);
                 return;
             }
-            if (reader.HasCapability(Protocol.PassthroughProtocol))
+            if (reader.HasCapability(Protocol.Cloneable))
                 reader = reader.Clone();
             bool isPartialStruct;
             Read(reader, out isPartialStruct);
@@ -106,7 +105,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         protected void ReadUntagged(IProtocolReader reader)
         {
-            bool detectDefaultFields = reader.HasCapability(Protocol.DetectDefaultFields);
+            bool detectDefaultFields = reader.HasCapability(Protocol.ReadFieldOmitted);
 
             Reset();
 

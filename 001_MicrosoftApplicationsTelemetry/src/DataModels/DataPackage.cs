@@ -299,13 +299,13 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         public virtual void Read(Bond.IProtocolReader reader)
         {
-            if (!reader.HasCapability(Bond.Protocol.StructDef))
+            if (!reader.HasCapability(Bond.Protocol.Tagged))
             {
                 this.ReadUntagged(reader);
                 return;
             }
 
-            if (reader.HasCapability(Bond.Protocol.DestructiveReads))
+            if (reader.HasCapability(Bond.Protocol.Cloneable))
             {
                 reader = reader.Clone();
             }
@@ -326,7 +326,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         protected void ReadUntagged(Bond.IProtocolReader reader)
         {
-            var omittable = reader.HasCapability(Bond.Protocol.FieldOmit);
+            var omittable = reader.HasCapability(Bond.Protocol.ReadFieldOmitted);
             this.Reset();
             reader.ReadStructBegin();
             if (!omittable || !reader.ReadFieldOmitted())

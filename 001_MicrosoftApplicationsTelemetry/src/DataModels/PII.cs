@@ -174,13 +174,13 @@ namespace Microsoft.Applications.Telemetry.DataModels
         // Reads an object from the provided IProtocolReader
         public virtual void Read(IProtocolReader reader)
         {
-            if (!reader.HasCapability(Protocol.TAGGED))
+            if (!reader.HasCapability(Protocol.Tagged))
             {
                 ReadUntagged(reader);
                 return;
             }
 
-            if (reader.HasCapability(Protocol.FAST_PROTOCOL))
+            if (reader.HasCapability(Protocol.Cloneable))
             {
                 reader = reader.Clone();
             }
@@ -208,7 +208,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
             // When field cannot be omitted we assume all fields are there.
             // This is an optimization to avoid omitted field checks.
-            bool omittable = reader.HasCapability(Protocol.OMIT_FIELDS);
+            bool omittable = reader.HasCapability(Protocol.ReadFieldOmitted);
             Reset();
 
             reader.ReadStructBegin();

@@ -165,7 +165,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
             }
             else
             {
-                if (reader.HasCapability(Core.Protocol.StreamCapability))
+                if (reader.HasCapability(Core.Protocol.Cloneable))
                 {
                     reader = reader.Clone();
                 }
@@ -188,7 +188,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         protected void ReadUntagged(Core.IProtocolReader reader)
         {
-            bool hasnoomittedfields = !reader.HasCapability(Core.Protocol.HasOmittableFields);
+            bool hasnoomittedfields = !reader.HasCapability(Core.Protocol.ReadFieldOmitted);
             Reset();
             reader.ReadStructBegin();
 

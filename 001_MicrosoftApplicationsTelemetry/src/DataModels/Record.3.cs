@@ -59,7 +59,7 @@ public partial class Record : global::Microsoft.Bond.IBondSerializable, global::
         {
             // With a clonable reader, reading goes through a clone, and the partial-struct skip
             // below acts on that same clone.
-            if (reader.HasCapability(global::Microsoft.Bond.Protocol.Clonable))
+            if (reader.HasCapability(global::Microsoft.Bond.Protocol.Cloneable))
             {
                 reader = reader.Clone();
             }
@@ -204,7 +204,7 @@ public partial class Record : global::Microsoft.Bond.IBondSerializable, global::
     {
         // When noFieldOmitted is true, each field is preceded by an omitted flag checked through
         // ReadFieldOmitted. When it is false, every field is read unconditionally.
-        bool noFieldOmitted = reader.HasCapability(global::Microsoft.Bond.Protocol.TagProto);
+        bool noFieldOmitted = reader.HasCapability(global::Microsoft.Bond.Protocol.ReadFieldOmitted);
 
         Reset();
 

@@ -229,12 +229,12 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         public virtual void Read(Bond.IProtocolReader reader)
         {
-            if (!reader.HasCapability(Bond.Protocol.TaggedProtocol))
+            if (!reader.HasCapability(Bond.Protocol.Tagged))
             {
                 ReadUntagged(reader);
                 return;
             }
-            if (reader.HasCapability(Bond.Protocol.CloneableProtocol))
+            if (reader.HasCapability(Bond.Protocol.Cloneable))
             {
                 reader = reader.Clone();
             }
@@ -251,7 +251,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
 
         protected void ReadUntagged(Bond.IProtocolReader reader)
         {
-            bool omitted = reader.HasCapability(Bond.Protocol.OmitsFieldTypeProtocol);
+            bool omitted = reader.HasCapability(Bond.Protocol.ReadFieldOmitted);
             this.Reset();
             reader.ReadStructBegin();
             if (!omitted || !reader.ReadFieldOmitted())
