@@ -31,6 +31,7 @@ namespace Microsoft.Bond
             // because it does so only for contigous case labels
             switch ((int)capability)
             {
+            case (int)Protocol.Tagged:
             case (int)Protocol.Marshaling:
                 return true;
 

@@ -1,0 +1,190 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using Microsoft.Bond;
+using Xunit;
+
+namespace Tests
+{
+    public class BondTests
+    {
+        // A struct with nested structs, lists, a map, strings, a wstring and scalars at and off
+        // their defaults: the runtime schema of Variant-bearing Metadata, as the runtime builds it.
+        static SchemaDef Sample()
+        {
+            var schema = Box<List<string>>.GetRuntimeSchema().Clone() as SchemaDef;
+            var field = schema.structs[0].fields[0];
+            field.metadata.attributes["key"] = "value";
+            field.metadata.default_value.int_value = -42;
+            field.metadata.default_value.double_value = 2.5;
+            field.metadata.default_value.wstring_value = "w\u00e9";
+            field.metadata.default_value.nothing = true;
+            field.id = 300;
+            return schema;
+        }
+
+        static MemoryStream Marshal(IBondSerializable value, Func<Stream, IProtocolWriter> create)
+        {
+            var stream = new MemoryStream();
+            using (var writer = create(stream))
+            {
+                Marshaler.Marshal(value, writer);
+                return new MemoryStream(stream.ToArray());
+            }
+        }
+
+        [Theory]
+        [InlineData((ushort)1)]
+        [InlineData((ushort)2)]
+        public void CompactBinaryMarshalRoundTrips(ushort version)
+        {
+            var sample = Sample();
+            var read = new SchemaDef();
+            Marshaler.Unmarshal(Marshal(sample, s => new CompactBinaryProtocolWriter(s, version)), read);
+
+            Assert.True(sample.MemberwiseCompare(read));
+            Assert.Equal("value", read.structs[0].fields[0].metadata.attributes["key"]);
+            Assert.Equal("w\u00e9", read.structs[0].fields[0].metadata.default_value.wstring_value);
+        }
+
+        [Fact]
+        public void CompactBinaryPlainWriteAndReadWithoutHeader()
+        {
+            var sample = Sample();
+            var stream = new MemoryStream();
+            sample.Write(new CompactBinaryProtocolWriter(stream));
+            var read = new SchemaDef();
+            read.Read(new CompactBinaryProtocolReader(stream.ToArray()));
+            Assert.True(sample.MemberwiseCompare(read));
+        }
+
+        [Fact]
+        public void FastBinaryMarshalRoundTrips()
+        {
+            var sample = Sample();
+            var read = new SchemaDef();
+            Marshaler.Unmarshal(Marshal(sample, s => new MafiaBinaryProtocolWriter(s)), read);
+            Assert.True(sample.MemberwiseCompare(read));
+        }
+
+        [Theory]
+        [InlineData((ushort)1)]
+        [InlineData((ushort)2)]
+        public void SimpleProtocolRoundTripsAndReadsWithRuntimeSchema(ushort version)
+        {
+            var sample = Sample();
+            var stream = new MemoryStream();
+            sample.Write(ProtocolHelper.CreateWriter(ProtocolType.SimpleProtocol, stream, version));
+
+            var read = new SchemaDef();
+            read.Read(ProtocolHelper.CreateReader(ProtocolType.SimpleProtocol, new MemoryStream(stream.ToArray()), version));
+            Assert.True(sample.MemberwiseCompare(read));
+
+            var viaSchema = new SchemaDef();
+            var untagged = ProtocolHelper.CreateReader(ProtocolType.SimpleProtocol, new MemoryStream(stream.ToArray()), version);
+            viaSchema.Read(untagged, SchemaDef.GetRuntimeSchema());
+            Assert.True(sample.MemberwiseCompare(viaSchema));
+        }
+
+        [Fact]
+        public void JsonPrettyWriterNamesTheFields()
+        {
+            var stream = new MemoryStream();
+            var writer = new JsonPrettyWriter(stream);
+            Sample().Write(writer);
+            var json = Encoding.UTF8.GetString(stream.ToArray());
+
+            Assert.Contains("\"structs\"", json);
+            Assert.Contains("\"attributes\"", json);
+            Assert.Contains("\"value\"", json);
+        }
+
+        [Fact]
+        public void BondedIsReadLazilyAndWrittenToAnotherProtocol()
+        {
+            var sample = Sample();
+            var stream = new MemoryStream();
+            new Bonded<SchemaDef>(sample).Write(new CompactBinaryProtocolWriter(stream));
+
+            var bonded = new Bonded<SchemaDef>(new CompactBinaryProtocolReader(new MemoryStream(stream.ToArray())));
+            Assert.True(sample.MemberwiseCompare(bonded.Value));
+
+            // Fast binary writes the struct in place; the simple protocol takes it as a marshaled blob.
+            var fast = new MemoryStream();
+            bonded.Write(new MafiaBinaryProtocolWriter(fast));
+            var fromFast = new SchemaDef();
+            fromFast.Read(new MafiaBinaryProtocolReader(new MemoryStream(fast.ToArray())));
+            Assert.True(sample.MemberwiseCompare(fromFast));
+
+            var simple = new MemoryStream();
+            bonded.Write(new SimpleProtocolWriter(simple));
+            var fromSimple = new Bonded<SchemaDef>(new SimpleProtocolReader(new MemoryStream(simple.ToArray())));
+            Assert.True(sample.MemberwiseCompare(fromSimple.Value));
+        }
+
+        [Fact]
+        public void GenericHelperRoundTripsTheWrapperTypes()
+        {
+            var box = new Box<Variant> { value = new Variant { wstring_value = "w", int_value = -7 } };
+            var list = new List<WString, WString>();
+            list.value.AddLast(new WString("a"));
+            var vector = new Vector<GUID, GUID> { value = { new GUID(Guid.NewGuid()) } };
+            var maybe = new Box<Maybe<int>> { value = new Maybe<int>(5) };
+            var nullable = new Box<BondNullable<string>> { value = new BondNullable<string>("n") };
+
+            foreach (IBondSerializable value in new IBondSerializable[] { box, list, vector, maybe, nullable })
+            {
+                var stream = new MemoryStream();
+                value.Write(new CompactBinaryProtocolWriter(stream, (ushort)2));
+                var read = (IBondSerializable)Activator.CreateInstance(value.GetType());
+                read.Read(new CompactBinaryProtocolReader(stream.ToArray(), (ushort)2));
+                Assert.True(value.MemberwiseCompare(read), value.GetType().Name);
+                Assert.True(value.MemberwiseCompare(value.Clone()), value.GetType().Name);
+            }
+
+            Assert.Equal("Box<Microsoft.Bond.Variant>", ((SchemaDef)box.GetSchema()).structs[0].metadata.name);
+            Assert.Equal(BondDataType.BT_WSTRING, GenericHelper.GetBondDataType(typeof(WString)));
+            Assert.Equal(BondDataType.BT_LIST, GenericHelper.GetBondDataType(typeof(BondNullable<int>)));
+        }
+
+        [Fact]
+        public void MemoryStreamsReadWhatWasWritten()
+        {
+            var sample = Sample();
+            var chained = new ChainedMemStream(DefaultBufferAllocator.Instance, 16);
+            sample.Write(new CompactBinaryProtocolWriter(chained, true));
+            chained.Position = 0;
+            var fromChained = new SchemaDef();
+            fromChained.Read(new CompactBinaryProtocolReader(chained));
+            Assert.True(sample.MemberwiseCompare(fromChained));
+
+            var mem = new MemStream();
+            sample.Write(new CompactBinaryProtocolWriter(mem, true));
+            mem.Position = 0;
+            var fromMem = new SchemaDef();
+            fromMem.Read(new CompactBinaryProtocolReader(mem));
+            Assert.True(sample.MemberwiseCompare(fromMem));
+
+            var plain = new MemoryStream(new byte[] { 1, 2, 3 });
+            plain.Position = 1;
+            var clone = ProtocolHelper.CloneStream(plain);
+            Assert.Equal(1, clone.Position);
+            Assert.Equal(2, clone.ReadByte());
+        }
+
+        [Fact]
+        public void MalformedPayloadsEndInTheirException()
+        {
+            var whole = Marshal(Sample(), s => new CompactBinaryProtocolWriter(s)).ToArray();
+
+            var truncated = new byte[whole.Length / 2];
+            Array.Copy(whole, truncated, truncated.Length);
+            Assert.Throws<EndOfStreamException>(() => Marshaler.Unmarshal(new MemoryStream(truncated), new SchemaDef()));
+            Assert.Throws<EndOfStreamException>(() => Marshaler.Unmarshal(new MemStream(truncated), new SchemaDef()));
+
+            whole[0] ^= 0xFF;
+            Assert.Throws<BondException>(() => Marshaler.Unmarshal(new MemoryStream(whole), new SchemaDef()));
+        }
+    }
+}
