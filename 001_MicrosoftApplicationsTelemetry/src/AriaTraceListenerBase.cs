@@ -70,7 +70,7 @@ namespace Microsoft.Applications.Telemetry
             {
                 return;
             }
-            IEnumerable<IDataTag> tags = DataTagsHelper.FindTags(data);
+            IEnumerable<IDataTag> tags = DataTagsHelper.FindTags(new[] { data });
             SendLog(eventCache, source, eventType, id, data.ToString(), tags);
         }
 

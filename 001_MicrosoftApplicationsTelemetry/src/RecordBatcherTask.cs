@@ -123,7 +123,7 @@ namespace Microsoft.Applications.Telemetry
                     // log, and the loop goes on.
                     if (dequeuedRecords != null)
                     {
-                        _events.TriggerPackageDropped(dequeuedRecords, PackageDroppedArgs.Reason.Unknown);
+                        _events.TriggerPackageDropped(dequeuedRecords, PackageDroppedArgs.Reason.Unknown, null);
                         var toBeDroppedRecords = dequeuedRecords != null ? dequeuedRecords.Count : 0;
 
                         LimitingTraceLogger.TraceError(
@@ -160,7 +160,7 @@ namespace Microsoft.Applications.Telemetry
             else
             {
                 // Dropped is the only other result expected here.
-                Preconditions.AreEqual((int)sizeResult, (int)RecordSizeComputer.Result.Dropped, "not expected status");
+                Preconditions.AreEqual((int)sizeResult, (int)RecordSizeComputer.Result.RecordDropped, "not expected status");
             }
         }
     }

@@ -36,7 +36,7 @@ namespace Microsoft.Applications.Telemetry
         private static MetricsAggregatorBuilder _ariaKPIMetricsAggregatorBuilder;
 
 
-        internal static MetricsAggregator<TelemetryManagerMetrics> AriaKPIMetricsAggregator;
+        internal static IMetricsAggregator<TelemetryManagerMetrics> AriaKPIMetricsAggregator;
 
         public static void Initialize(TelemetryManagerSettings settings, TelemetryManagerType type = TelemetryManagerType.NotSpecified)
         {
@@ -347,7 +347,7 @@ namespace Microsoft.Applications.Telemetry
 
             _ariaKPIMetricsAggregatorBuilder = new MetricsAggregatorBuilder(_settings.KpiCadence, MetricOptions.Default());
             _ariaKPIMetricsAggregatorBuilder.AddAggregatedMetricEmitter(
-                            (allMetrics, optionsDb) => new AriaAggregatedMetricEmitter(tenantToken, properties));
+                            (allMetrics, optionsDb) => new AriaAggregatedMetricEmitter(tenantToken, properties), 1);
 
             _ariaKPIMetricsAggregatorBuilder.RegisterEnumBasedMetrics<TelemetryManagerMetrics>("AST_");
             AriaKPIMetricsAggregator = _ariaKPIMetricsAggregatorBuilder.Build<TelemetryManagerMetrics>();

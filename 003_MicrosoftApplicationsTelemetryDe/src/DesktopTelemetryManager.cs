@@ -15,7 +15,6 @@ namespace Microsoft.Applications.Telemetry.Desktop
     using Microsoft.Applications.Telemetry.DataModels;
     using Microsoft.Applications.Telemetry.Events;
     using Microsoft.Applications.Telemetry.External;
-    using Microsoft.Applications.Telemetry.Internal;
     using Microsoft.Applications.Telemetry.Models;
     using Microsoft.Applications.Telemetry.Settings;
 

@@ -2,9 +2,7 @@ namespace Microsoft.Applications.Telemetry.Desktop
 {
     using System.Collections.Generic;
     using Microsoft.Applications.Telemetry.Events;
-    using Microsoft.Applications.Telemetry.Internal;
     using Microsoft.Applications.Telemetry.Metrics.Core;
-    using Microsoft.Applications.Telemetry.Shared;
 
     /// <summary>
     /// LogManager class class that provides static APIs for logging

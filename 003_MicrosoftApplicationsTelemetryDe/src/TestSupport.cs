@@ -1,7 +1,6 @@
 namespace Microsoft.Applications.Telemetry.Desktop
 {
     using Microsoft.Applications.Telemetry.Events;
-    using Microsoft.Applications.Telemetry.Shared;
 
     /// <summary>
     /// Support methods for running tests with Aria.

@@ -141,7 +141,7 @@ namespace Microsoft.Applications.Telemetry.Diagnostics
         {
             // Only drops caused by the record limit are counted here. Oversized records are
             // counted in RecordSizeComputerTaskCounters.
-            if (packageDroppedArgs.DroppingReason == PackageDroppedArgs.Reason.MaximumRecordNumberReached)
+            if (packageDroppedArgs.DroppingReason == PackageDroppedArgs.Reason.MemoryLimitAchieved)
             {
                 _tokenPoolRecordsDropped.IncrementBy(packageDroppedArgs.Records.ToList().Count);
             }

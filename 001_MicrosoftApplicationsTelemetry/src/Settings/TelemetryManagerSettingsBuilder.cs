@@ -4,7 +4,6 @@ namespace Microsoft.Applications.Telemetry.Settings
     using System.Collections.Generic;
     using Microsoft.Applications.Telemetry;
     using Microsoft.Applications.Telemetry.External;
-    using Microsoft.Office.Telemetry.Transmission;
 
     /// <summary>
     /// Provides builder settings for TelemetryManager.
