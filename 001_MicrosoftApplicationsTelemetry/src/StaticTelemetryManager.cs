@@ -243,7 +243,7 @@ namespace Microsoft.Applications.Telemetry
         public static void Flush()
         {
             AssertIsRunningOrSilentModeEnabled(nameof(Flush));
-            _telemetryManager.WaitUntilAllRecordsAreSent();
+            _telemetryManager?.WaitUntilAllRecordsAreSent();
         }
 
         internal static void BackToUninitialized()
