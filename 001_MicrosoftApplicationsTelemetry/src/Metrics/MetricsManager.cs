@@ -231,6 +231,7 @@ namespace Microsoft.Applications.Telemetry.Metrics
             AllOperationMetrics = new ConcurrentDictionary<ILogger, ConcurrentDictionary<string, OperationMetric>>();
             AllSampledMetrics = new ConcurrentDictionary<ILogger, ConcurrentDictionary<string, SampledMetric>>();
             _durationTimer = new Stopwatch();
+            _scheduleTimerMetrics.Dispose();
             _scheduleTimerMetrics = new System.Timers.Timer();
         }
     }

@@ -306,7 +306,7 @@ namespace Microsoft.Applications.Telemetry.Patterns.Listeners
 
             public PerformanceCounter ToPerformanceCounter()
             {
-                return new PerformanceCounter(category, counterName, instance);
+                return new PerformanceCounter(category, counterName, instance ?? string.Empty);
             }
 
             private static bool HasInstance(string counter)
