@@ -33,12 +33,6 @@ namespace Microsoft.Bond
             return base.HasCapability(capability);
         }
 
-        public override Int64 Position
-        {
-            get { return m_reader.Position; }
-            set { m_reader.Position = value; }
-        }
-
         public override void ReadStructBegin(bool isRoot)
         {
             m_reader.CheckReadable();

@@ -10,11 +10,6 @@ namespace Microsoft.Bond
         UInt32[] m_items = new UInt32[16];
         uint m_count;
 
-        public uint Count
-        {
-            get { return m_count; }
-        }
-
         public UInt32 this[uint index]
         {
             get { return m_items[index]; }

@@ -22,6 +22,7 @@ namespace Microsoft.Bond
         }
 
         readonly IProtocolReader m_reader;
+        readonly bool m_omitFields;
         readonly SchemaDef m_schema;
         readonly Stack<Frame> m_frames = new Stack<Frame>();
 
@@ -33,6 +34,7 @@ namespace Microsoft.Bond
             }
 
             m_reader = reader;
+            m_omitFields = reader.HasCapability(Protocol.ReadFieldOmitted);
             m_schema = schema;
         }
 
@@ -64,12 +66,11 @@ namespace Microsoft.Bond
         public override void ReadFieldBegin(out BondDataType type, out UInt16 id)
         {
             var frame = m_frames.Peek();
-            var omitFields = m_reader.HasCapability(Protocol.ReadFieldOmitted);
 
             while (frame.Next < frame.Fields.Count)
             {
                 var field = frame.Fields[frame.Next++];
-                if (!omitFields || !m_reader.ReadFieldOmitted())
+                if (!m_omitFields || !m_reader.ReadFieldOmitted())
                 {
                     frame.Current = field.type;
                     type = field.type.id;
