@@ -129,7 +129,7 @@ namespace Tests
             Assert.Equal(42L, record.TypedExtensionInt64["Count"]);
             Assert.Equal(0.25, record.TypedExtensionDouble["Ratio"]);
             Assert.True(record.TypedExtensionBoolean["Paid"]);
-            Assert.Equal(when, new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(record.TypedExtensionDateTime["When"]));
+            Assert.Equal(when, record.TypedExtensionDateTime["When"].FromEpochMillis());
             Assert.Equal(id, new Guid(record.TypedExtensionGuid["Id"].ToArray()));
             Assert.Equal("Order_Placed", record.Extension["EventInfo.Name"]);
             Assert.Equal("LogManagerTests", record.Extension["EventInfo.Source"]);
@@ -217,7 +217,7 @@ namespace Tests
             Assert.Equal(5L, inside.TypedExtensionInt64["CtxLong"]);
             Assert.Equal(1.5, inside.TypedExtensionDouble["CtxDouble"]);
             Assert.True(inside.TypedExtensionBoolean["CtxBool"]);
-            Assert.Equal(when, new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(inside.TypedExtensionDateTime["CtxDate"]));
+            Assert.Equal(when, inside.TypedExtensionDateTime["CtxDate"].FromEpochMillis());
             Assert.Equal(id, new Guid(inside.TypedExtensionGuid["CtxGuid"].ToArray()));
             Assert.Equal("a", inside.Extension["CtxA"]);
             Assert.Equal("b", inside.Extension["CtxB"]);
