@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using Microsoft.Applications.Telemetry.DataModels;
 using Microsoft.Bond;
 using Xunit;
+using Record = Microsoft.Applications.Telemetry.DataModels.Record;
 
 namespace Tests
 {
@@ -148,6 +151,68 @@ namespace Tests
             Assert.Equal(BondDataType.BT_LIST, GenericHelper.GetBondDataType(typeof(BondNullable<int>)));
         }
 
+        // Through the simple protocol, read back with the given runtime schema, or by the type's own Read.
+        static T SimpleRoundTrip<T>(IBondSerializable value, SchemaDef schema, ushort version = 1) where T : IBondSerializable, new()
+        {
+            var stream = new MemoryStream();
+            value.Write(new SimpleProtocolWriter(stream, version));
+            var read = new T();
+            var reader = new SimpleProtocolReader(new MemoryStream(stream.ToArray()), version);
+            if (schema == null) read.Read(reader); else read.Read(reader, schema);
+            return read;
+        }
+
+        [Fact]
+        public void RuntimeSchemasOfStructsWithNestedStructsRootAtTheirOwn()
+        {
+            var package = new DataPackage { Type = "t", Source = "s", Timestamp = 7, SchemaVersion = 1 };
+            package.Records.Add(new Record("custom", "e"));
+            var schema = DataPackage.GetRuntimeSchema();
+            Assert.Equal("DataPackage", schema.structs[schema.root.struct_def].metadata.name);
+            var package2 = SimpleRoundTrip<DataPackage>(package, schema);
+            Assert.Equal(7, package2.Timestamp);
+            Assert.Equal("e", package2.Records.Single().EventType);
+
+            var vector = new Vector<Record, Record> { value = { new Record("a", "1"), new Record("b", "2"), new Record("c", "3") } };
+            var vector2 = SimpleRoundTrip<Vector<Record, Record>>(vector, Vector<Record, Record>.GetRuntimeSchema());
+            Assert.Equal(new[] { "1", "2", "3" }, vector2.value.Select(r => r.EventType));
+            var list = List<Record, Record>.GetRuntimeSchema();
+            Assert.StartsWith("List", list.structs[list.root.struct_def].metadata.name);
+            var box = Box<Record>.GetRuntimeSchema();
+            Assert.StartsWith("Box", box.structs[box.root.struct_def].metadata.name);
+        }
+
+        [Fact]
+        public void WritersThatOmitNoFieldWriteARecordWithoutPiiOrStrings()
+        {
+            var record = new Record();
+            var stream = new MemoryStream();
+            record.Write(new SimpleProtocolWriter(stream, 1));
+            var read = new Record();
+            read.Read(new SimpleProtocolReader(new MemoryStream(stream.ToArray()), 1));
+            Assert.Equal(string.Empty, read.EventType);
+
+            var json = new MemoryStream();
+            record.Write(new JsonPrettyWriter(json, false, true));
+            Assert.Contains("\"EventType\"", Encoding.UTF8.GetString(json.ToArray()));
+        }
+
+        [Fact]
+        public void DefaultOptionalWrapperFieldsAreWrittenAsOmitted()
+        {
+            var nothing = SimpleRoundTrip<Box<Maybe<string>>>(new Box<Maybe<string>>(), null, 2);
+            Assert.False(nothing.value.HasValue);
+            var empty = new Box<WString> { value = new WString("") };
+            Assert.True(empty.MemberwiseCompare(SimpleRoundTrip<Box<WString>>(empty, null, 2)));
+        }
+
+        class OffsetAllocator : IBufferAllocator
+        {
+            public ArraySegment<byte> Allocate(int size) => new ArraySegment<byte>(new byte[size + 5], 5, size);
+
+            public void Dispose() { }
+        }
+
         [Fact]
         public void MemoryStreamsReadWhatWasWritten()
         {
@@ -165,6 +230,11 @@ namespace Tests
             var fromMem = new SchemaDef();
             fromMem.Read(new CompactBinaryProtocolReader(mem));
             Assert.True(sample.MemberwiseCompare(fromMem));
+
+            var offset = new ChainedMemStream(new OffsetAllocator(), 16);
+            offset.Write(new byte[] { 1, 2, 3, 4 }, 0, 4);
+            offset.Position = 2;
+            Assert.Equal(3, ProtocolHelper.CloneStream(offset).ReadByte());
 
             var plain = new MemoryStream(new byte[] { 1, 2, 3 });
             plain.Position = 1;

@@ -249,6 +249,7 @@ namespace Microsoft.Bond
             var structDef = new StructDef();
             structDef.metadata.name = __internal.sc_structName;
             structDef.metadata.qualified_name = __internal.sc_structQualifiedName;
+            var structIndex = (UInt16)schema.structs.Count;
             schema.structs.Add(structDef);
 
             var fieldDef = new FieldDef();
@@ -258,7 +259,7 @@ namespace Microsoft.Bond
             fieldDef.metadata.default_value.nothing = false;
             fieldDef.type = GenericHelper.CreateTypeDef(schema, typeof(T)); structDef.fields.Add(fieldDef);
 
-            return (UInt16)(schema.structs.Count - 1);
+            return structIndex;
         }
 
         private static class Schema

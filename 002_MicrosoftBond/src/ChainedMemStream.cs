@@ -399,7 +399,7 @@ namespace Microsoft.Bond
                 var newBlob = new BondBlob(allocatedBuffer);
                 cloneStream = new ChainedMemStream((IList<BondBlob>)new List<BondBlob> { newBlob }, m_bufferAllocator);
                 cloneStream.m_currentBlobData = newBlob.Data;
-                cloneStream.m_indexInBlobArray = (int)m_unifiedStreamPosition;
+                cloneStream.m_indexInBlobArray = newBlob.Data.Offset + (int)m_unifiedStreamPosition;
                 cloneStream.m_indexOfBlob = 0;
                 cloneStream.m_currentBlobLength = newBlob.Data.Count + newBlob.Data.Offset;
             }

@@ -176,13 +176,17 @@ namespace Microsoft.Bond
         /// </summary>
         public static void WriteField(IProtocolWriter writer, ushort fieldID, Metadata metadata, object value, Type netType)
         {
-            // A field is skipped only when the writer allows omission, the field is optional and
-            // its wrapper is at its default. Every other field gets a header and a value.
+            // A field is omitted only when the writer allows omission, the field is optional and
+            // its wrapper is at its default; the writer is told, as the generated structs do.
+            // Every other field gets a header and a value.
             if (writer.MayOmitFields && 
                 metadata.modifier == Modifier.Optional && 
                 typeof(IBondWrapper).IsAssignableFrom(netType) &&
                 (value as IBondWrapper).IsDefault(metadata))
+            {
+                writer.WriteFieldOmitted(GetBondDataType(netType), fieldID, metadata);
                 return;
+            }
 
             var type = netType;
 

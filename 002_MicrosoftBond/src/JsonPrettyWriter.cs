@@ -137,7 +137,7 @@ namespace Microsoft.Bond
 
         private void WriteQuotedString(string str)
         {
-            var cs = str.ToCharArray();
+            var cs = (str ?? string.Empty).ToCharArray();
 
             m_output.Write('"');
 

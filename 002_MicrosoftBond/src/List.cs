@@ -314,6 +314,7 @@ namespace Microsoft.Bond
             var structDef = new StructDef();
             structDef.metadata.name = __internal.sc_structName;
             structDef.metadata.qualified_name = __internal.sc_structQualifiedName;
+            var structIndex = (UInt16)schema.structs.Count;
             schema.structs.Add(structDef);
 
             var fieldDef = new FieldDef();
@@ -323,7 +324,7 @@ namespace Microsoft.Bond
             fieldDef.metadata.default_value.nothing = false;
             fieldDef.type.id = BondDataType.BT_LIST; fieldDef.type.element = new TypeDef(); fieldDef.type.element = GenericHelper.CreateTypeDef(schema, typeof(T)); structDef.fields.Add(fieldDef);
 
-            return (UInt16)(schema.structs.Count - 1);
+            return structIndex;
         }
 
         private static class Schema

@@ -739,6 +739,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
             structDef.metadata.name = __internal.sc_structName;
             structDef.metadata.qualified_name = __internal.sc_structQualifiedName;
 
+            ushort structIndex = (ushort)schema.structs.Count;
             schema.structs.Add(structDef);
 
             Bond.FieldDef fieldDef = new Bond.FieldDef();
@@ -832,7 +833,7 @@ namespace Microsoft.Applications.Telemetry.DataModels
             structDef.fields.Add(fieldDef);
 
 
-            return (ushort)(schema.structs.Count - 1);
+            return structIndex;
         }
 
         public virtual bool MemberwiseCompare(object obj)

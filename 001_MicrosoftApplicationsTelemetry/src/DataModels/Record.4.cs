@@ -549,10 +549,13 @@ public partial class Record : global::Microsoft.Bond.IBondSerializable, global::
         {
             writer.WriteFieldBegin(global::Microsoft.Bond.BondDataType.BT_MAP, __ordinals.PIIExtensions, Schema.PIIExtensions_meta);
             writer.WriteContainerBegin(countPIIExtensions, global::Microsoft.Bond.BondDataType.BT_STRING, global::Microsoft.Bond.BondDataType.BT_STRUCT);
-            foreach (var _pair in m_PIIExtensions)
+            if (m_PIIExtensions != null)
             {
-                writer.WriteString(_pair.Key);
-                _pair.Value.Write(writer, true);
+                foreach (var _pair in m_PIIExtensions)
+                {
+                    writer.WriteString(_pair.Key);
+                    _pair.Value.Write(writer, true);
+                }
             }
 
             writer.WriteContainerEnd();
