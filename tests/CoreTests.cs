@@ -204,6 +204,18 @@ namespace Tests
         }
 
         [Fact]
+        public void ARefusedActionNameLeavesNothingForTheFinalizerToFail()
+        {
+            Assert.Throws<ArgumentException>(() => TelemetryAction.Begin("", logger: Logger()));
+            // The refused constructor set no field; an exception from the finalizer would end the
+            // process (the test's own AppDomain hides that), so it is called here directly.
+            var refused = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(TelemetryAction));
+            GC.SuppressFinalize(refused);
+            typeof(TelemetryAction).GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(refused, null);
+            Assert.Empty(_sink.Sent);
+        }
+
+        [Fact]
         public void AfterInitializeRecordsCarryCloudServiceInfoAndOpenOperationIds()
         {
             var logger = Logger();

@@ -140,6 +140,18 @@ namespace Tests
         }
 
         [Fact]
+        public void LoggersOfOneTenantShareItsInitIdAndSequence()
+        {
+            Start().LogEvent(new EventProperties("First"));
+            LogManager.GetLogger(Token).LogEvent(new EventProperties("Second"));
+            LogManager.Flush();
+
+            Record first = Next().Value, second = Next().Value;
+            Assert.Equal(first.Extension["EventInfo.InitId"], second.Extension["EventInfo.InitId"]);
+            Assert.Equal(new[] { 1L, 2L }, new[] { first, second }.Select(r => r.TypedExtensionInt64["EventInfo.Sequence"]).OrderBy(x => x));
+        }
+
+        [Fact]
         public void FailureMetricsAndOperationsArriveWithTheirFields()
         {
             ILogger logger = Start();

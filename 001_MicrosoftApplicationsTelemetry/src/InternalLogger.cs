@@ -156,8 +156,9 @@ namespace Microsoft.Applications.Telemetry
                 record.Timestamp = properties.Timestamp.Value.ToEpochMillis();
             }
 
-            // InitId and Sequence are kept per tenant token; the default token is the empty key.
-            string tokenKey = _tenantToken ?? string.Empty;
+            // InitId and Sequence are kept per tenant token the record is sent with: the default
+            // logger's is the settings' token (the empty key while there are no settings).
+            string tokenKey = _tenantToken ?? (Settings == null ? null : Settings.TenantToken) ?? string.Empty;
             AddString(record, DataModelType.EventInfoType.Name, eventType);
             AddString(record, DataModelType.EventInfoType.Source, _source);
             record.TypedExtensionDateTime[DataModelType.EventInfoType.Time] = record.Timestamp;

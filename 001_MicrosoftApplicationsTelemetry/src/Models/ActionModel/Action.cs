@@ -157,7 +157,13 @@ namespace Microsoft.Applications.Telemetry.Models.ActionModel
         ~Action()
         {
             // Runs on the finalizer thread; ActionId here is the shared current id, not
-            // necessarily this action's own.
+            // necessarily this action's own. An action whose name was refused has no logger and
+            // began nothing.
+            if (this._logger == null)
+            {
+                return;
+            }
+
             EventProperties eventProperties = new EventProperties("action_destructor_called");
             eventProperties.SetProperty("action_name", this._name);
             eventProperties.SetProperty("action_id", ActionId.ToString());
