@@ -71,7 +71,7 @@ namespace Microsoft.Applications.Telemetry
                 return;
             }
             IEnumerable<IDataTag> tags = DataTagsHelper.FindTags(new[] { data });
-            SendLog(eventCache, source, eventType, id, data.ToString(), tags);
+            SendLog(eventCache, source, eventType, id, data != null ? data.ToString() : "", tags);
         }
 
         public override void TraceData(TraceEventCache eventCache, string source, TraceEventType eventType, int id, params object[] data)
