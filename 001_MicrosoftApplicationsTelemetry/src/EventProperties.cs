@@ -443,15 +443,15 @@ namespace Microsoft.Applications.Telemetry
                     this.SetProperty(key, Convert.ToBoolean(value));
                     return;
 
-                case "Float":
+                case "Single":
                 case "Double":
                     this.SetProperty(key, Convert.ToDouble(value));
                     return;
 
-                case "Int8":
+                case "SByte":
                 case "Int16":
                 case "Int32":
-                case "UInt8":
+                case "Byte":
                 case "UInt16":
                 case "UInt32":
                 case "UInt64":
