@@ -166,7 +166,7 @@ namespace Microsoft.Applications.Telemetry.External
                 if (dequeued.Count <= 0)
                 {
                     // We already exited the lock context so _allProducersAreDone may have just been set right after we inspected the Count, so double-check
-                    if (_allProducersAreDone)
+                    if (IsComplete())
                     {
                         // We are done and there is nothing in the queue so we can return
                         timedOut = false;
