@@ -34,7 +34,7 @@ namespace Microsoft.Applications.Telemetry.Metrics.Core
                 }
 
                 // -- stdDev^2 = (n*sum(x^2) - (sum(x))^2) / (n*(n - 1)) -> see http://en.wikipedia.org/wiki/Standard_deviation#Rapid_calculation_methods
-                return Math.Sqrt((SamplesNum * SquaresSum - Sum * Sum) / (SamplesNum * (SamplesNum - 1)));
+                return Math.Sqrt(Math.Max(0.0, (SamplesNum * SquaresSum - Sum * Sum) / (SamplesNum * (SamplesNum - 1))));
             }
         }
 
