@@ -147,8 +147,8 @@ namespace Microsoft.Applications.Telemetry.Metrics
 
         internal static void SnapshotAggregatedMetrics()
         {
-            // Elapsed Stopwatch ticks of the current window, divided by 10.
-            long duration = _durationTimer.ElapsedTicks/10;
+            // Elapsed time of the current window in 100ns ticks, divided by 10.
+            long duration = _durationTimer.Elapsed.Ticks/10;
             foreach (KeyValuePair<ILogger, ConcurrentDictionary<string, AggregatedMetric>> singleLogger in AllAggregatedMetrics)
             {
                 ILogger logger = singleLogger.Key;
@@ -180,7 +180,7 @@ namespace Microsoft.Applications.Telemetry.Metrics
         /// </summary>
         internal static void SnapshotOperations()
         {
-            long duration = _durationTimer.ElapsedTicks/10;
+            long duration = _durationTimer.Elapsed.Ticks/10;
             foreach (KeyValuePair<ILogger, ConcurrentDictionary<string, OperationMetric>> singleLogger in AllOperationMetrics)
             {
                 ILogger logger = singleLogger.Key;
