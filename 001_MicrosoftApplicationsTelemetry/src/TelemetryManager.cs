@@ -98,7 +98,7 @@ namespace Microsoft.Applications.Telemetry
         {
             if (disposing)
             {
-                _telemetryManagerImpl.Dispose();
+                _telemetryManagerImpl?.Dispose();
                 _telemetryManagerImpl = null;
             }
         }
