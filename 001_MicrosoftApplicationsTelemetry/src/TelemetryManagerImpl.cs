@@ -263,7 +263,7 @@ namespace Microsoft.Applications.Telemetry
         public void WaitUntilAllRecordsAreSent()
         {
             // Blocking Wait wraps any failure in AggregateException.
-            WaitUntilAllRecordsAreSentAsync().Wait();
+            Task.Run(() => this.WaitUntilAllRecordsAreSentAsync()).Wait();
         }
 
         public void Dispose()
