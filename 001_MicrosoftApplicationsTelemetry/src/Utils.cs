@@ -233,7 +233,7 @@ namespace Microsoft.Applications.Telemetry
 
             foreach (var logger in _loggerDictionary)
             {
-                if (!Constants.TenantTokens.ASTTenantTokensSet.Contains(logger.Key))
+                if (!Constants.TenantTokens.ASTTenantTokensSet.Any(t => logger.Key.StartsWith(t, StringComparison.Ordinal)))
                 {
                     ((InternalLogger) logger.Value).LoggingEnabled = false;
                 }
