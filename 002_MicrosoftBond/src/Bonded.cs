@@ -151,6 +151,7 @@ namespace Microsoft.Bond
             // this one.
             m_marshaledData = new ArraySegment<byte>();
             m_value = default(T);
+            m_polymorphic = null;
             if (!reader.HasCapability(Protocol.Marshaling) || reader.HasCapability(Protocol.Unmarshaled))
             {
                 m_data = Marshaler.GetReader(reader, out m_marshaledData);
