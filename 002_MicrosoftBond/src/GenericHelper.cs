@@ -836,7 +836,7 @@ namespace Microsoft.Bond
             {
                 object refValue = null;
 
-                Read(ref refValue, reader, GetBondDataType(arg), arg);
+                Read(ref refValue, reader, typeInPayloadItem, arg);
 
                 ConstructorInfo ctor = netType.GetConstructor(new Type[] { arg });
                 value = ctor.Invoke(new object[] { refValue });
