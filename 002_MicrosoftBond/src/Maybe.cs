@@ -170,7 +170,7 @@ namespace Microsoft.Bond
             if (obj == null)
                 return false;
             else
-                return m_value.Equals(obj);
+                return m_value != null && m_value.Equals(obj);
         }
 
         /// <summary>
@@ -183,7 +183,7 @@ namespace Microsoft.Bond
             if (!HasValue)
                 return 0;
 
-            return m_value.GetHashCode();
+            return m_value == null ? 0 : m_value.GetHashCode();
         }
     }
 }
