@@ -77,7 +77,7 @@ namespace Microsoft.Bond
         /// </summary>
         /// <param name="size">initial size of stream</param>
         public MemStream(Int32 size)
-            : this(new byte[size])
+            : this(new byte[size], 0)
         {
         }
 
