@@ -137,7 +137,7 @@ namespace Microsoft.Applications.Telemetry
         {
             if (disposing)
             {
-                _telemetryManager.Dispose();
+                _telemetryManager?.Dispose();
                 _telemetryManager = null;
             }
         }
