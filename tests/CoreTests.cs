@@ -127,6 +127,10 @@ namespace Tests
             Assert.False(r.Extension.ContainsKey("shared") || r.Extension.ContainsKey("mail") || r.Extension.ContainsKey("ctxMail"));
             // The caller's properties gained nothing from the context.
             Assert.Equal(new[] { "b", "d", "dt", "g", "mail", "s", "shared" }, properties.Properties.Keys.OrderBy(k => k, StringComparer.Ordinal));
+
+            // Mixed properties keep the numbers of every width as numbers.
+            Logger().LogEvent(new EventProperties("Mixed", new Dictionary<string, object> { { "f", 1.5f }, { "u8", (byte)7 }, { "i8", (sbyte)-3 } }));
+            CoreTestsHelpers.Has(_sink[1], "d:f=1.5", "i:u8=7", "i:i8=-3");
         }
 
         [Fact]
@@ -493,6 +497,7 @@ namespace Tests
             Assert.Null(new DataStatistics().StdDev);
             Assert.Equal(0.0, a.StdDev);
             Assert.Equal(1.0, b.StdDev.Value, 9);
+            Assert.Equal(0.0, Stats(0.7, 0.7, 0.7, 0.7, 0.7).StdDev);
 
             var m = DataStatistics.Merge(a, b);
             Assert.Equal(1, m.Min);

@@ -76,6 +76,23 @@ namespace Tests
             Assert.True(condition());
         }
 
+        // The context of a UI thread: what is posted to it runs only once the thread is free,
+        // here once the test frees it.
+        sealed class HeldThreadContext : SynchronizationContext
+        {
+            readonly ManualResetEventSlim _free = new ManualResetEventSlim();
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                base.Post(s => { _free.Wait(); d(s); }, state);
+            }
+
+            internal void Free()
+            {
+                _free.Set();
+            }
+        }
+
         long Dropped(EventsDroppedArgs.EventsDroppedReason reason)
         {
             lock (_dropped) return _dropped.Where(e => e.DroppedReason == reason).Sum(e => e.EventsCount);
@@ -254,6 +271,21 @@ namespace Tests
             logger.LogEvent(new EventProperties("BeforeTearDown"));
             LogManager.Flush();
             Assert.Equal("beforeteardown", Next().Value.EventType);
+
+            logger.LogEvent(new EventProperties("FlushedOnAUiThread"));
+            var uiContext = new HeldThreadContext();
+            var uiThread = new Thread(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(uiContext);
+                LogManager.Flush();
+            });
+            uiThread.Start();
+            bool returned = uiThread.Join(10000);
+            // Frees a flush that waits for its own thread, so the test ends either way.
+            uiContext.Free();
+            uiThread.Join();
+            Assert.True(returned, "a flush on a thread with a synchronization context did not return");
+            Assert.Equal("flushedonauithread", Next().Value.EventType);
 
             logger.LogEvent(new EventProperties("SentByTearDown"));
             LogManager.FlushAndTearDown();

@@ -144,11 +144,13 @@ namespace Tests
                 source.TraceData(TraceEventType.Warning, 8, "data", 42, Tag.WithExt("w", "x"));
                 source.TraceEvent(TraceEventType.Information, 9, "below the level");
                 source.TraceEvent(TraceEventType.Verbose, 10, "below the level {0}", Tag.WithExt("k", "v"));
+                listener.TraceData(new TraceEventCache(), "TransmissionTests", TraceEventType.Critical, 11, (object)null);
                 // Disposing the listener sends what it holds (TraceListener.Close does nothing).
+                listener.Dispose();
                 listener.Dispose();
 
                 var records = collector.Records.ToArray();
-                Assert.Equal(2, records.Length);
+                Assert.Equal(3, records.Length);
                 Assert.All(records, r => Assert.Equal(token, r.Key));
                 Assert.All(records, r => Assert.Equal(RecordType.TraceLog, r.Value.RecordType));
                 Assert.All(records, r => Assert.Equal("Log", r.Value.Type));
@@ -169,6 +171,7 @@ namespace Tests
                 Record warning = records.Single(r => r.Value.EventType == "AppTrace_Warning").Value;
                 Assert.StartsWith("data, 42", warning.Extension["Message"]);
                 Assert.Equal("x", warning.Extension["w"]);
+                Assert.Equal("11", records.Single(r => r.Value.EventType == "AppTrace_Critical").Value.Extension["EventId"]);
             }
         }
 
@@ -416,6 +419,8 @@ namespace Tests
                     Assert.Equal(new[] { PackageDroppedArgs.Reason.SingleRecordTooBig }, droppedReasons.ToArray());
                     Assert.Equal(new[] { EventsRejectedArgs.EventsRejectedReason.SizeLimitExceeded }, rejected.ToArray());
                     Assert.Equal(new[] { "sending", "sending", "sent", "sent" }, order.ToArray());
+                    // The using block disposes it a second time.
+                    manager.Dispose();
                 }
 
                 var records = collector.Records.ToArray();
