@@ -63,7 +63,7 @@ namespace Tests
         }
 
         [Fact]
-        public void FastBinaryMarshalRoundTrips()
+        public void MafiaBinaryMarshalRoundTrips()
         {
             var sample = Sample();
             var read = new SchemaDef();
@@ -113,12 +113,12 @@ namespace Tests
             var bonded = new Bonded<SchemaDef>(new CompactBinaryProtocolReader(new MemoryStream(stream.ToArray())));
             Assert.True(sample.MemberwiseCompare(bonded.Value));
 
-            // Fast binary writes the struct in place; the simple protocol takes it as a marshaled blob.
-            var fast = new MemoryStream();
-            bonded.Write(new MafiaBinaryProtocolWriter(fast));
-            var fromFast = new SchemaDef();
-            fromFast.Read(new MafiaBinaryProtocolReader(new MemoryStream(fast.ToArray())));
-            Assert.True(sample.MemberwiseCompare(fromFast));
+            // Mafia binary writes the struct in place; the simple protocol takes it as a marshaled blob.
+            var mafia = new MemoryStream();
+            bonded.Write(new MafiaBinaryProtocolWriter(mafia));
+            var fromMafia = new SchemaDef();
+            fromMafia.Read(new MafiaBinaryProtocolReader(new MemoryStream(mafia.ToArray())));
+            Assert.True(sample.MemberwiseCompare(fromMafia));
 
             var simple = new MemoryStream();
             bonded.Write(new SimpleProtocolWriter(simple));

@@ -25,7 +25,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// Issue 5: system listener, counters, event log, unhandled exceptions, beacons, metrics and
+    /// The system listener, counters, event log, unhandled exceptions, beacons, metrics and
     /// actions, each checked at the stub collector. Needs MONO_EVENTLOG_TYPE=local:folder.
     /// </summary>
     [Collection("LogManager")]
