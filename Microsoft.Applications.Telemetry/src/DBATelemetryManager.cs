@@ -224,7 +224,7 @@ namespace Microsoft.Applications.Telemetry
                     .Merge(recordWithMetadata.Record.TypedExtensionInt64);
 
                 // Add TenantToken to the fields
-                fields["TenantToken"] = (object)recordWithMetadata.TenantToken;
+                fields["TenantToken"] = recordWithMetadata.TenantToken;
 
                 _dbalogger.LogInfo(recordWithMetadata.Record.EventType, recordWithMetadata.Record.Id, fields);
 

@@ -37,12 +37,12 @@ namespace Microsoft.Applications.Telemetry
             // Stored before the limit check, so a dropped record still carries its size.
             record.SizeBytes = sizeBytesAfterSerialization;
 
-            LimitingTraceLogger.TraceDebug("Size for Record [{0}] computed: {1}", (object)record.Record.Id, (object)sizeBytesAfterSerialization);
+            LimitingTraceLogger.TraceDebug("Size for Record [{0}] computed: {1}", record.Record.Id, sizeBytesAfterSerialization);
 
             // Uses a strict comparison, so a record exactly at the limit is kept.
             if (this._singleRecordSizeLimitBytes < sizeBytesAfterSerialization)
             {
-                LimitingTraceLogger.TraceWarning("Dropping a Record because it is bigger [{0}] than single Record limit [{1}]", (object)sizeBytesAfterSerialization, (object)this._singleRecordSizeLimitBytes);
+                LimitingTraceLogger.TraceWarning("Dropping a Record because it is bigger [{0}] than single Record limit [{1}]", sizeBytesAfterSerialization, this._singleRecordSizeLimitBytes);
                 // A drop is reported through this event rather than thrown, so the caller must
                 // check the returned Result.
                 this._events.TriggerPackageDropped(

@@ -163,9 +163,7 @@ namespace Microsoft.Bond
                 // A struct must expose a public static parameterless GetFullyQualifiedName; it is
                 // invoked without a target.
                 MethodInfo method = type.GetMethod("GetFullyQualifiedName");
-                string name = (string)method.Invoke(null, null);
-
-                return name;
+                return (string)method.Invoke(null, null);
             }
 
             throw new BondException("Unknown or unsupported type for generic: " + type);
@@ -383,8 +381,7 @@ namespace Microsoft.Bond
         {
 	        // Returns the first public method with that name, or null when none exists; overloads
 	        // are not told apart.
-	        MethodInfo method = obj.GetType().GetMethods().Where(meth => (meth.Name == name)).FirstOrDefault();
-            return method;
+	        return obj.GetType().GetMethods().Where(meth => (meth.Name == name)).FirstOrDefault();
         }
 
         public static bool Compare(object lhs, object rhs)
@@ -547,11 +544,7 @@ namespace Microsoft.Bond
 
         private static MethodInfo LookupMethod(Type type, string name)
         {
-	        MethodInfo[] methods =  type.GetMethods();
-
-            var method = methods.Where(meth => (meth.Name == name)).FirstOrDefault();
-
-            return method;
+	        return type.GetMethods().Where(meth => (meth.Name == name)).FirstOrDefault();
         }
 
 

@@ -96,7 +96,7 @@ namespace Microsoft.Bond
             {
                 // The nested payload is always compact binary version 2, whatever the outer writer
                 // is.
-                const ushort Version = (ushort)2;
+                const ushort Version = 2;
                 CompactBinaryProtocolWriter compactWriter;
 
                 using (compactWriter = new CompactBinaryProtocolWriter(memoryStream, Version))

@@ -35,9 +35,7 @@ namespace Microsoft.Applications.Telemetry.DataTags
             var wrappedTags = argsToScan.OfType<IDataTagWrapper>().Select(x => x.DataTag);
             // Lazy: it is rescanned on every enumeration, direct tags come first and then wrapped
             // ones.
-            var foundTags = argsToScan.OfType<IDataTag>().Concat(wrappedTags);
-
-            return foundTags;
+            return argsToScan.OfType<IDataTag>().Concat(wrappedTags);
         }
 
         public static void ApplyTags(IEnumerable<IDataTag> tags, Record record)
