@@ -311,7 +311,7 @@ namespace Microsoft.Applications.Telemetry
                     if (recordsStaredInProperQueue != recordsWithMetadatas.Count())
                     {
                         recordsWithMetadatas = recordsWithMetadatas.Skip(recordsStaredInProperQueue).ToList();
-                        Task.Run(() => this.WaitUntilAllRecordsAreSentAsync()).Wait();
+                        WaitUntilAllRecordsAreSent();
                     }
                     else
                     {
