@@ -236,6 +236,18 @@ namespace Tests
             offset.Position = 2;
             Assert.Equal(3, ProtocolHelper.CloneStream(offset).ReadByte());
 
+            // A seek from the end counts from the end, wherever the position was; a writable clone
+            // grows and writes a variable-length integer across two blobs.
+            var blobs = new ChainedMemStream(DefaultBufferAllocator.Instance, 4);
+            blobs.Write(Enumerable.Range(1, 10).Select(i => (byte)i).ToArray(), 0, 10);
+            blobs.Position = 0;
+            Assert.Equal(7, blobs.Seek(-3, SeekOrigin.End));
+            Assert.Equal(8, blobs.ReadByte());
+            var copy = ProtocolHelper.CloneStream(blobs);
+            new CompactBinaryProtocolWriter(copy).WriteUInt32(uint.MaxValue);
+            copy.Position = 8;
+            Assert.Equal(uint.MaxValue, new CompactBinaryProtocolReader(copy).ReadUInt32());
+
             var plain = new MemoryStream(new byte[] { 1, 2, 3 });
             plain.Position = 1;
             var clone = ProtocolHelper.CloneStream(plain);

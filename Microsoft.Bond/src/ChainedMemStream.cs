@@ -201,7 +201,7 @@ namespace Microsoft.Bond
                     break;
 
                 case SeekOrigin.End:
-                    UpdateInternalPosition(m_length, offset, false);
+                    UpdateInternalPosition(0, m_length + offset, true);
                     m_unifiedStreamPosition = m_length + offset;
                     break;
 
@@ -411,6 +411,10 @@ namespace Microsoft.Bond
             cloneStream.m_isOpen = m_isOpen;
             cloneStream.m_isReadonly = isNewStreamReadonly;
             cloneStream.m_capacity = m_capacity;
+            if (!isNewStreamReadonly)
+            {
+                cloneStream.m_bufferForIntergerWrite = m_bufferAllocator.Allocate(MinBlockCopySize);
+            }
 
             return cloneStream;
         }
